@@ -861,9 +861,7 @@ namespace BKARCMProgrammer
 
             this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => {
                 TimeSpan ts = stopwatch.Elapsed;
-                // Milliseconds are formatted with two digits, so 1234 ms shows as "00:01.234"
-                // rather than hundredths.
-                string elapsedTime = String.Format("{0:00}:{1:00}.{2:00}", ts.Minutes, ts.Seconds, ts.Milliseconds);
+                string elapsedTime = String.Format("{0:00}:{1:00}.{2:00}", ts.Minutes, ts.Seconds, ts.Milliseconds / 10);
                 TimeElapsed.Content = "경과시간 : " + elapsedTime;
             }));
 
@@ -898,11 +896,9 @@ namespace BKARCMProgrammer
                     bDBExists = CheckPreprocess(ref error, ref okCode);
                     if (bDBExists)
                     {
-                        // okCode is forced to 1 after a successful check. This replaces the 2 set
-                        // by CheckPreprocess for a board that already passed, so the download
-                        // below still runs.
+                        // okCode keeps what CheckPreprocess set, so a board that already passed
+                        // (2) skips the download below.
                         bOK = true;
-                        okCode = 1;
                     }
                     else
                     {
@@ -920,7 +916,7 @@ namespace BKARCMProgrammer
 
             this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => {
                 TimeSpan ts = stopwatch.Elapsed;
-                string elapsedTime = String.Format("경과시간 : {0:00}:{1:00}.{2:00}", ts.Minutes, ts.Seconds, ts.Milliseconds);
+                string elapsedTime = String.Format("경과시간 : {0:00}:{1:00}.{2:00}", ts.Minutes, ts.Seconds, ts.Milliseconds / 10);
                 TimeElapsed.Content = elapsedTime;
                 BkLogger.Logger.Instance.Debug(elapsedTime);
             }));
@@ -964,7 +960,7 @@ namespace BKARCMProgrammer
             }
             this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => {
                 TimeSpan ts = stopwatch.Elapsed;
-                string elapsedTime = String.Format("경과시간 : {0:00}:{1:00}.{2:00}", ts.Minutes, ts.Seconds, ts.Milliseconds);
+                string elapsedTime = String.Format("경과시간 : {0:00}:{1:00}.{2:00}", ts.Minutes, ts.Seconds, ts.Milliseconds / 10);
                 TimeElapsed.Content = elapsedTime;
                 Logger.Instance.Debug(elapsedTime);
             }));
@@ -981,7 +977,7 @@ namespace BKARCMProgrammer
 
             this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => {
                 TimeSpan ts = stopwatch.Elapsed;
-                string elapsedTime = String.Format("경과시간 : {0:00}:{1:00}.{2:00}", ts.Minutes, ts.Seconds, ts.Milliseconds);
+                string elapsedTime = String.Format("경과시간 : {0:00}:{1:00}.{2:00}", ts.Minutes, ts.Seconds, ts.Milliseconds / 10);
                 TimeElapsed.Content = elapsedTime;
                 BkLogger.Logger.Instance.Debug(elapsedTime);
             }));
@@ -995,7 +991,7 @@ namespace BKARCMProgrammer
 
             this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => {
                 TimeSpan ts = stopwatch.Elapsed;
-                string elapsedTime = String.Format("경과시간 : {0:00}:{1:00}.{2:00}", ts.Minutes, ts.Seconds, ts.Milliseconds);
+                string elapsedTime = String.Format("경과시간 : {0:00}:{1:00}.{2:00}", ts.Minutes, ts.Seconds, ts.Milliseconds / 10);
                 TimeElapsed.Content = elapsedTime;
                 BkLogger.Logger.Instance.Debug(elapsedTime);
             }));
@@ -1755,13 +1751,16 @@ namespace BKARCMProgrammer
 
         private void cmbUseHandler_Click(object sender, RoutedEventArgs e)
         {
-            // Turning the handler on disables manual start and begins polling. Turning it off
-            // stops polling and closes the PLC connection, so switching it back on polls a closed
-            // connection until InitPLC is called.
+            // Turning the handler on reads the device map and opens the PLC through InitPLC, which
+            // disables manual start and begins polling. Turning it off stops polling and closes
+            // the PLC connection.
             if (cmbUseHandler.IsChecked == true)
             {
-                btnStart.IsEnabled = false;
-                StartRead(plcInterfaceList);
+                string error = "";
+                if (ReadPLCInterface(ref error))
+                    InitPLC();
+                else
+                    MessageBox.Show(error);
             }
             else
             {
