@@ -61,6 +61,7 @@ namespace BKARCMProgrammer
         object thisLock = new object();
         private string Barcode;
         public DataTable modelTable;
+        private Task plcReadTask;
 
         private enum STATUS
         {
@@ -81,7 +82,10 @@ namespace BKARCMProgrammer
             int iValue = 0;
             // MODELINFO entries are device names such as "D1200"; Substring(1) drops the leading
             // device letter so the numeric part can be incremented word by word. selected_idx is
-            // 1-based, so a model ID of 0 or above the MODELINFO length throws here.
+            // 1-based; a model ID of 0 or above the MODELINFO length names no block and gives an
+            // empty name.
+            if (selected_idx < 1 || selected_idx > plcInterface.MODELINFO.Length)
+                return "";
             int iStartAddr = int.Parse(plcInterface.MODELINFO[selected_idx-1].Substring(1));
             string modelName = "";
 
@@ -113,8 +117,10 @@ namespace BKARCMProgrammer
             this.plcInterfaceList = plcInterface;
             bPLCReading = true;
             // The polling loop runs on a pool thread, so every UI update inside it has to go
-            // through the Dispatcher.
-            Task.Run(() => ReadPLCDataProc());
+            // through the Dispatcher. A loop that is still running, for example inside OnStart
+            // when the handler was switched off, goes on polling, so only one loop runs.
+            if (plcReadTask == null || plcReadTask.IsCompleted)
+                plcReadTask = Task.Run(() => ReadPLCDataProc());
         }
 
         private void ReadPLCDataProc()
@@ -560,14 +566,16 @@ namespace BKARCMProgrammer
             if(configForm.DialogResult == true)
             {
                 string error = "";
-                // Config is reloaded from disk after the dialog saves it. A failed read leaves
-                // config null.
-                config = ReadConfig(ref error);
-                if (config == null)
+                // Config is reloaded from disk after the dialog saves it. A failed read keeps the
+                // config that the dialog has just edited and saved.
+                Config readConfig = ReadConfig(ref error);
+                if (readConfig == null)
                 {
                     DisplayText("Failed to read config! " + error);
                     
                 }
+                else
+                    config = readConfig;
                 SetStatusIcon(imgUseDB, config.UseDB);
                 SetAdmin.IsChecked = false;
 
@@ -1031,7 +1039,8 @@ namespace BKARCMProgrammer
         public bool StartMain(PLCInterface plcInterface, ref string details)
         {
             // Relay channels 1 and 2 are switched on and given 2 s to settle before the debugger
-            // starts. They are switched off again after the download, whatever the result.
+            // starts. They are switched off again if the debugger fails to start, and after the
+            // download, whatever the result.
             SetRelay(1, 1);
             SetRelay(2, 1);
             Thread.Sleep(2000);
@@ -1040,6 +1049,8 @@ namespace BKARCMProgrammer
             if (!RunT32("C:\\T32\\bin\\windows64\\t32mppc.exe", ref details))
             {
                 details = "Failed to execute Trace 32! ";
+                SetRelay(1, 0);
+                SetRelay(2, 0);
                 return false;
             }
 
@@ -1083,7 +1094,7 @@ namespace BKARCMProgrammer
 
             string remoteCommand = System.Environment.CurrentDirectory + "\\T32Remote.exe ";
             string cmdResult = "";
-            RunCmd(remoteCommand, binary, ref cmdResult);
+            RunCmd(remoteCommand, "\"" + binary + "\"", ref cmdResult);
             details = cmdResult;
             // Success is judged only by the text "download OK" in the tool's standard output,
             // ignoring case. The exit code is not read.
@@ -1257,7 +1268,9 @@ namespace BKARCMProgrammer
             resultValue = "";
 
             // Standard output is read to the end before WaitForExit. Waiting first could stall
-            // once the output pipe buffer fills. Standard error is redirected but never read.
+            // once the output pipe buffer fills. Standard error is drained in the background and
+            // discarded, so a full error pipe cannot stall the tool either.
+            pExec.BeginErrorReadLine();
             resultValue = pExec.StandardOutput.ReadToEnd();
 
             pExec.WaitForExit();
