@@ -96,14 +96,8 @@ namespace BKARCMProgrammer
                 // becomes "D0005". An address above 9999 gives five digits as is.
                 actUtlType.GetDevice("D" + iStartAddr.ToString("D4"), out iValue);
 
-                byte[] msb = new byte[4];
-                msb[3] = (byte)(iValue & 0xFF);
-                msb[2] = (byte)((iValue >> 8) & 0xFF);
-
-                char res = (char)msb[3];
-                modelName += res.ToString();
-                res = (char)msb[2];
-                modelName += res.ToString();
+                modelName += (char)(iValue & 0xFF);
+                modelName += (char)((iValue >> 8) & 0xFF);
                 iStartAddr++;
             }
 
@@ -607,11 +601,8 @@ namespace BKARCMProgrammer
 
                 // Only the two low bytes of the word are used. Any higher bits of the returned int
                 // are ignored.
-                byte[] msb = {0x00, 0x00, (byte)((iValue >> 8)&0xFF), (byte)(iValue & 0xFF) };
-                char res = (char)msb[3];
-                Barcode += res.ToString();
-                res = (char)msb[2];
-                Barcode += res.ToString();
+                Barcode += (char)(iValue & 0xFF);
+                Barcode += (char)((iValue >> 8) & 0xFF);
                 iStartAddr++;
             }
             Barcode = Barcode.TrimEnd('\0');
@@ -648,7 +639,6 @@ namespace BKARCMProgrammer
             // the tail of an older one behind.
             if (modelname == "")
             {
-                shorts = new short[9];
                 int iStartAddr = int.Parse(sAddress.Substring(1));
                 for (int i = 0; i < 9; i++)
                 {
@@ -808,7 +798,7 @@ namespace BKARCMProgrammer
             {
                 // plcInterfaceList[0] may still be null when no PLC file was read. Start only uses
                 // it on the PLC paths.
-                Task<bool> task = Task.Factory.StartNew<bool>(() => (Start(plcInterfaceList[0])));
+                Task.Factory.StartNew(() => Start(plcInterfaceList[0]));
             }
         }
         private bool CreateDirectory(string dir)
@@ -817,7 +807,6 @@ namespace BKARCMProgrammer
             if (dirInfo.Exists == false)
             {
                 dirInfo.Create();
-                dirInfo = new DirectoryInfo(dir);
             }
             return true;
         }
@@ -874,7 +863,7 @@ namespace BKARCMProgrammer
             }));
 
             // 로그 파일 만들기.
-            CreateDirectory((System.Environment.CurrentDirectory + "\\Log\\"));
+            CreateDirectory(System.Environment.CurrentDirectory + "\\Log\\");
             // Logs are grouped as Log\<Type> <Class>\yyyyMM\dd, and each board gets its own file
             // named by barcode and time. An empty barcode yields a name that starts with "_".
             string dirPart1 = System.Environment.CurrentDirectory + "\\Log\\" + modelInfo.Type + " " + modelInfo.Class;
@@ -1155,7 +1144,7 @@ namespace BKARCMProgrammer
             }
 
             // Runs stored image 1 on the Cyclone.
-            cyclone_control_api.startImageExecution(deviceHandle, Convert.ToByte(1));
+            cyclone_control_api.startImageExecution(deviceHandle, 1);
 
             DisplayText("Programming Image 1 ... ");
 
@@ -1229,7 +1218,7 @@ namespace BKARCMProgrammer
                 // never appears, the method still returns true.
                 for (int i = 0; i < 100000; i++)
                 {
-                    if (Process.GetProcessesByName(Path.GetFileNameWithoutExtension("t32mppc")).Length > 0)
+                    if (Process.GetProcessesByName("t32mppc").Length > 0)
                     {
                         error = "started t32mppc";
                         Thread.Sleep(500);
@@ -1759,7 +1748,7 @@ namespace BKARCMProgrammer
             root.Add(new XElement("UsePLC", cmbUseHandler.IsChecked));
 
             xDoc.Add(root);
-            xDoc.Save(((BKARCMProgrammer.MainWindow)System.Windows.Application.Current.MainWindow).ConfigFile);
+            xDoc.Save(ConfigFile);
         }
 
         private void cmbUseHandler_Click(object sender, RoutedEventArgs e)
