@@ -1237,21 +1237,21 @@ namespace BKARCMProgrammer
         }
         private void RunCmd(string exe, string arg, ref string resultValue)
         {
-            ProcessStartInfo pPing = new ProcessStartInfo();
+            ProcessStartInfo startInfo = new ProcessStartInfo();
             Process pExec = new Process();
 
             Console.WriteLine(exe);
             Console.WriteLine(arg);
 
-            pPing.FileName = exe;
-            pPing.Arguments = arg;
-            pPing.CreateNoWindow = true;
-            pPing.UseShellExecute = false;
-            pPing.RedirectStandardInput = true;
-            pPing.RedirectStandardOutput = true;
-            pPing.RedirectStandardError = true;
+            startInfo.FileName = exe;
+            startInfo.Arguments = arg;
+            startInfo.CreateNoWindow = true;
+            startInfo.UseShellExecute = false;
+            startInfo.RedirectStandardInput = true;
+            startInfo.RedirectStandardOutput = true;
+            startInfo.RedirectStandardError = true;
 
-            pExec.StartInfo = pPing;
+            pExec.StartInfo = startInfo;
             pExec.Start();
 
             resultValue = "";
